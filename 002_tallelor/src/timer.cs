@@ -1,0 +1,48 @@
+using System;
+
+namespace tallelor
+{
+  public class timer
+  {
+    private long timeout_value = 0;
+    private long timeout_period = 0;
+    
+    // Конструктор.
+    public timer(int timeout_ms)
+    {
+      Start(timeout_ms);
+    }
+
+    // Запуск таймера.
+    public void Start()
+    {
+      try
+      {
+        // This uses wall-clock ticks of 100 ns, so a change of the system clock moves the
+        // deadline.
+        timeout_value = System.DateTime.Now.Ticks + timeout_period;
+      }
+      catch {}
+    }
+    
+    // Запуск таймера с указанным периодом.
+    public void Start(int timeout_ms)
+    {
+      try
+      {
+        // One millisecond is 10 000 ticks. The long cast keeps large values from overflowing int,
+        // e.g. 500 ms gives 5 000 000 ticks.
+        timeout_period = (long)timeout_ms * 10000;
+        Start();
+      }
+      catch {}
+    }
+    
+    // Проверка работы таймера.
+    public bool IsTimeout()
+    {
+      // A timer started with 0 ms is already expired on the first check.
+      return System.DateTime.Now.Ticks >= timeout_value;
+    }
+  }
+}
