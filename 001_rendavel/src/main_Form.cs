@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.ComponentModel;
 
-using rendavel_lib;
+using tallelor;
 
 namespace rendavel
 {

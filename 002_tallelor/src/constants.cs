@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text;
 using System.Collections.Generic;
 
-namespace tallelor
+namespace tallelor.usart_bootloader.commands
 {
   /// <summary>
   /// Builds the byte frames of the serial bootloader. command_raw is the command byte plus its
