@@ -47,6 +47,12 @@ namespace rendavel
 
         private void save_button_Click(object sender, EventArgs e)
         {
+            // Under Mono a DropDownList ComboBox raises no TextChanged when an item is chosen, so
+            // its binding never writes the chosen port; and a setting still at its default is saved
+            // as an empty value unless it has been assigned.
+            Properties.Settings.Default.uart_name = uart_name_comboBox.Text;
+            foreach (System.Configuration.SettingsPropertyValue value in Properties.Settings.Default.PropertyValues)
+                value.PropertyValue = value.PropertyValue;
             Properties.Settings.Default.Save();
             this.Close();
         }
