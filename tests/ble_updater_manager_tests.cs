@@ -93,6 +93,16 @@ public class ble_updater_manager_tests : IDisposable
     Assert.Equal(image.Skip(blue_nrg_firmware_file.FirmwareFirstSectorOffset), Held("bluetooth_sectors"));
     Assert.Equal(cpu, File.ReadAllBytes(Path.Combine(folder, "module", "cpu_flash.bin")));
   }
+
+  [Fact]
+  public void full_update_from_arrays_flashes_the_same_bluetooth_sectors_as_from_files()
+  {
+    byte[] image = RandomBytes(0x10800);
+
+    Run(new ble_updater_manager(port, 115200, RandomBytes(400), RandomBytes(400), image));
+
+    Assert.Equal(image.Skip(blue_nrg_firmware_file.FirmwareFirstSectorOffset), Held("bluetooth_sectors"));
+  }
 }
 
 public class ble_updater_manager_error_tests

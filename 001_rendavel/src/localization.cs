@@ -71,7 +71,8 @@ namespace rendavel
 			try
 			{
 				XmlSerializer xs = new XmlSerializer(typeof(localization));
-				self = (localization)xs.Deserialize(new StreamReader(Properties.Settings.Default.locale_file_name));
+				using (StreamReader sr = new StreamReader(Properties.Settings.Default.locale_file_name))
+					self = (localization)xs.Deserialize(sr);
 			}
 			catch { self = new localization(); }
 		}
@@ -85,7 +86,8 @@ namespace rendavel
 			try
 			{
 				XmlSerializer xs = new XmlSerializer(typeof(localization));
-				xs.Serialize(new StreamWriter(Properties.Settings.Default.locale_file_name), link);
+				using (StreamWriter sw = new StreamWriter(Properties.Settings.Default.locale_file_name))
+					xs.Serialize(sw, link);
 			}
 			catch { }
 		}

@@ -181,13 +181,13 @@ namespace tallelor
       if (firmware == null)
         throw new Exception(localization.Instance().bluetooth_updater_no_firmware_error);
 
-      // 67584 bytes is exactly 33 pages of 2048 bytes. Any other length is rejected before the
-      // port is opened.
+      // 67584 bytes is a whole image, as blue_nrg_firmware_file requires of a .img: boot sector,
+      // firmware sectors and IFR. Any other length is rejected before the port is opened.
       if (firmware.Length != 67584)
         throw new Exception(localization.Instance().bluetooth_updater_firmware_size_error);
 
-      // заполняем массив
-      this.firmware.AddRange(firmware);
+      // заполняем массив: as from a file, the image from the first firmware sector on (65536 bytes)
+      this.firmware.AddRange(firmware.Skip(blue_nrg_firmware_file.FirmwareFirstSectorOffset));
 
       // инициализируем работу
       Init(serial_port_name, serial_port_baudrate);
@@ -603,8 +603,8 @@ namespace tallelor
             total_packets++;
 
           // The 6 extra steps are the IncrementProgress calls outside data writing: buffer size,
-          // flag erase, end of erase, CRC, flag reset and reboot. Example: 67584 bytes with a
-          // 256-byte buffer gives 264 packets, plus 6 makes 270, so each step is about 0.37.
+          // flag erase, end of erase, CRC, flag reset and reboot. Example: 65536 bytes with a
+          // 256-byte buffer gives 256 packets, plus 6 makes 262, so each step is about 0.38.
           total_packets += 6;
 
           progress_step = 100.0 / total_packets;

@@ -23,7 +23,7 @@ namespace tallelor
     {
       // Starts from 0 and takes 32-bit little-endian words. Each word is shifted MSB-first with
       // the non-reflected polynomial, and no final XOR is applied. The length must be a multiple
-      // of 4, or the word read runs past the end and throws. 67584 bytes is 16896 words.
+      // of 4, or the word read runs past the end and throws. 65536 bytes (sectors 1..32) is 16384 words.
       uint crc_32b = 0;
       for (int i = 0; i < data.Length; i += 4)
       {
