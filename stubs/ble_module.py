@@ -71,9 +71,11 @@ class module:
     # The modem lines.
     def set_lines(self, lines):
         if (self.lines & DTR) and not (lines & DTR):
-            self.start(self.bootloader() if not (lines & RTS) else self.bluetooth())
             if lines & RTS:
+                self.start(self.bluetooth())
                 self.restart_bluetooth()
+            else:
+                self.start(self.bootloader())
         elif lines & DTR:
             self.chip = None                # held in reset
         self.lines = lines

@@ -91,7 +91,7 @@ public class ble_updater_manager_tests : IDisposable
     Assert.Equal(100, Run(new ble_updater_manager(port, 115200, WriteFile("cpu.bin", cpu), WriteFile("translator.bin", RandomBytes(600)), WriteFile("ble.img", image))));
 
     Assert.Equal(image.Skip(blue_nrg_firmware_file.FirmwareFirstSectorOffset), Held("bluetooth_sectors"));
-    Assert.Equal(cpu, File.ReadAllBytes(Path.Combine(folder, "module", "cpu_flash.bin")));
+    Assert.Equal(cpu, Held("cpu_flash"));
   }
 
   [Fact]
