@@ -16,12 +16,9 @@ namespace rendavel
 
 		public void Save(string file_name)
 		{
-			try
-			{
-				XmlSerializer xs = new XmlSerializer(typeof(ble_config));
-				xs.Serialize(new StreamWriter(file_name), this);
-			}
-			catch { }
+			XmlSerializer xs = new XmlSerializer(typeof(ble_config));
+			using (StreamWriter sw = new StreamWriter(file_name))
+				xs.Serialize(sw, this);
 		}
 
 		/// <summary>
@@ -35,7 +32,8 @@ namespace rendavel
 			try
 			{
 				XmlSerializer xs = new XmlSerializer(typeof(ble_config));
-				tmp = (ble_config)xs.Deserialize(new StreamReader(file_name));
+				using (StreamReader sr = new StreamReader(file_name))
+					tmp = (ble_config)xs.Deserialize(sr);
 			}
 			catch 
 			{
