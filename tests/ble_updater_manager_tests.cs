@@ -84,6 +84,16 @@ public class ble_updater_manager_tests : IDisposable
   }
 
   [Fact]
+  public void empty_translator_and_bluetooth_names_select_the_cpu_only_update()
+  {
+    byte[] cpu = RandomBytes(300);
+
+    Assert.Equal(100, Run(new ble_updater_manager(port, 115200, WriteFile("cpu.bin", cpu), "", "")));
+
+    Assert.Equal(cpu, Held("cpu_flash"));
+  }
+
+  [Fact]
   public void full_update_from_files_flashes_bluetooth_sectors_then_the_main_cpu_image()
   {
     byte[] cpu = RandomBytes(1000), image = RandomBytes(0x10800);

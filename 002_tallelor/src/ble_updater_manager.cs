@@ -58,10 +58,8 @@ namespace tallelor
       this.cpu_translator_firmware_file_name = cpu_translator_firmware_file_name;
       this.bluetooth_firmware_file_name = bluetooth_firmware_file_name;
 
-      // Only null counts here, while the checks above use IsNullOrEmpty. Two empty strings pass
-      // validation but do not give the CPU-only path, so Begin then builds the translator updater
-      // from an empty file name.
-      is_cpu_update_only = (cpu_translator_firmware_file_name == null) && (bluetooth_firmware_file_name == null);
+      // As in the checks above, an empty name counts as not given: neither name selects the CPU-only path.
+      is_cpu_update_only = string.IsNullOrEmpty(cpu_translator_firmware_file_name) && string.IsNullOrEmpty(bluetooth_firmware_file_name);
       
       // После этого обновление готово к работе.
       IsWorking = true;
