@@ -17,6 +17,7 @@ import select
 import signal
 import struct
 import sys
+import time
 import tty
 
 DTR, RTS = 0x002, 0x004                     # TIOCM_DTR, TIOCM_RTS
@@ -24,6 +25,7 @@ ACK, NACK = 0x79, 0x1F
 FLASH_START = 0x08000000
 BOOTLOADER_VERSION = 0x31
 BOOTLOADER_COMMANDS = bytes([0x00, 0x01, 0x02, 0x11, 0x21, 0x31, 0x44, 0x63, 0x73, 0x82, 0x92])
+MASS_ERASE_SECONDS = 1.5                    # as on a large flash, longer than a plain command's 1 s reply
 SECTOR_BASE, SECTOR_SIZE, SECTOR_COUNT = 0x10010000, 2048, 32
 FIRST_SECTOR_ADDRESS = SECTOR_BASE + SECTOR_SIZE
 BUFFER_SIZE = 248                           # a write frame (6 header bytes and the data) fits its one-byte length
@@ -107,6 +109,7 @@ class module:
             elif command == 0x44:           # Extended Erase: only the global mass erase is served
                 self.send(ACK)
                 if (yield 3) == b'\xff\xff\x00':
+                    time.sleep(MASS_ERASE_SECONDS)
                     self.cpu_flash = bytearray()
                     self.send(ACK)
                 else:

@@ -168,10 +168,10 @@ namespace tallelor
             }
         }
 
-        private void Write(byte[] data)
+        private void Write(byte[] data, int timeout_ms = ReadTimeout_ms)
         {
             port.Write(data, 0, data.Length);
-            read_timer.Start(ReadTimeout_ms);
+            read_timer.Start(timeout_ms);
             WriteLog("write: " + BitConverter.ToString(data).Replace('-', ' '));
         }
 
@@ -221,14 +221,18 @@ namespace tallelor
             WriteLog("ACK");
         }
 
-        private void WriteCommand(usart_bootloader_command command)
+        /// <summary>
+        /// The ACK of each data block is awaited for timeout_ms: the erase passes EraseTimeout_ms,
+        /// since the bootloader answers only when the erase is done.
+        /// </summary>
+        private void WriteCommand(usart_bootloader_command command, int timeout_ms = ReadTimeout_ms)
         {
             current_command = command;
             Write(command.command_raw);
             WaitAck();
             foreach (byte[] data_raw in command.data_raw)
             {
-                Write(data_raw);
+                Write(data_raw, timeout_ms);
                 WaitAck();
             }
             // Any bytes left from the ACK exchange are dropped so that response parsing starts
@@ -426,10 +430,11 @@ namespace tallelor
             }
             catch(Exception ex)
             {
-                // A failed Get restarts the whole sequence from boot mode, up to 10 times in
-                // total, before the error is passed on.
+                // A failed Get restarts the whole sequence from boot mode, and its progress, up
+                // to 10 times in total, before the error is passed on.
                 if (++error_number < MaxErrorNumber)
                 {
+                    progress = 0;
                     state = WorkState.begin;
                     Thread.Sleep(WaitBeforeGetTimeout_ms);
                 }
@@ -457,10 +462,8 @@ namespace tallelor
                 IncrementProgress();
                 state = WorkState.send_erase_memory_command;
             }
-
-            // This is still checked after a successful parse, so a timeout that has already passed
-            // can throw even though the state has advanced.
-            if (read_timer.IsTimeout() == true)
+            // The timeout counts only while no whole reply has been parsed.
+            else if (read_timer.IsTimeout() == true)
             {
                 WriteLog("Error! Read Get response timeout!");
                 throw new Exception(localization.Instance().cpu_updater_get_response_not_found_error);
@@ -472,11 +475,11 @@ namespace tallelor
             WriteLog("erasing...");
             if (is_extended_erase_supported == true)
             {
-                WriteCommand(new usart_bootloader_command_extended_erase_memory((ushort[])null));
+                WriteCommand(new usart_bootloader_command_extended_erase_memory((ushort[])null), EraseTimeout_ms);
             }
             else
             {
-                WriteCommand(new usart_bootloader_command_erase_memory(null));
+                WriteCommand(new usart_bootloader_command_erase_memory(null), EraseTimeout_ms);
             }
             IncrementProgress();
 
@@ -549,8 +552,7 @@ namespace tallelor
                 IncrementProgress();
                 state = WorkState.send_read_memory_command;
             }
-
-            if (wait_timer.IsTimeout())
+            else if (wait_timer.IsTimeout())
             {
                 WriteLog("Error! Read memory timeout!");
                 throw new Exception(localization.Instance().cpu_updater_read_timeout_error);
