@@ -76,6 +76,14 @@ public class usart_bootloader_frame_tests
   }
 
   [Fact]
+  public void page_and_sector_lists_end_with_the_plain_xor_of_count_and_list()
+  {
+    Assert.Equal(new[] { new byte[] { 0x02, 1, 2, 3, 0x02 } }, new usart_bootloader_command_erase_memory(new byte[] { 1, 2, 3 }).data_raw);
+    Assert.Equal(new[] { new byte[] { 0x00, 0x01, 0x00, 0x01, 0x00, 0x02, 0x02 } }, new usart_bootloader_command_extended_erase_memory(new ushort[] { 1, 2 }).data_raw);
+    Assert.Equal(new[] { new byte[] { 0x01, 0x00, 0x01, 0x00 } }, new usart_bootloader_command_write_protect(new byte[] { 0, 1 }).data_raw);
+  }
+
+  [Fact]
   public void get_response_is_parsed_up_to_the_ack_and_its_count_checked()
   {
     usart_bootloader_command get = new usart_bootloader_command_get();

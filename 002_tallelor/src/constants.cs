@@ -30,14 +30,16 @@ namespace tallelor.usart_bootloader.commands
           AddData(i);
     }
     public usart_bootloader_command(byte _command, byte[] _data) : this(_command, new List<byte[]>{_data}) { }
-    protected void AddData(byte[] _data)
+    protected void AddData(byte[] _data, byte checksum_start_value = 0xff)
     {
-      // Null or empty blocks are dropped without an error, so no frame is built for them.
+      // Null or empty blocks are dropped without an error, so no frame is built for them. The
+      // default seed sends a single byte with its complement; a list of several bytes (count and
+      // pages or sectors) is sent with the plain XOR of its bytes, seed 0.
       if ((_data != null) && (_data.Length > 0))
       {
         data.Add(_data);
         List<byte> l = new List<byte>(_data);
-        l.Add(Checksum(_data));
+        l.Add(Checksum(_data, checksum_start_value));
         data_raw.Add(l.ToArray());
       }
     }
@@ -96,7 +98,7 @@ namespace tallelor.usart_bootloader.commands
         // checksum added by AddData.
         l.Add((byte)(page_numbers.Length - 1));
         l.AddRange(page_numbers);
-        AddData(l.ToArray());
+        AddData(l.ToArray(), 0);
       }
     }
   }
@@ -127,7 +129,7 @@ namespace tallelor.usart_bootloader.commands
         l.AddRange(BitConverter.GetBytes((ushort)(page_numbers.Length - 1)).Reverse());
         foreach (var p in page_numbers)
           l.AddRange(BitConverter.GetBytes(p).Reverse());
-        AddData(l.ToArray());
+        AddData(l.ToArray(), 0);
       }
     }
     public usart_bootloader_command_extended_erase_memory(MassEraseType erase_type) : base(CommandCode)
@@ -356,7 +358,7 @@ namespace tallelor.usart_bootloader.commands
       // An empty array gives (byte)(-1) = 0xFF as the count.
       l.Add((byte)(sector_codes.Length - 1));
       l.AddRange(sector_codes);
-      AddData(l.ToArray());
+      AddData(l.ToArray(), 0);
     }
   }
   
