@@ -86,6 +86,9 @@ namespace tallelor
     // длина части данных для записи
     private int write_data_part_length;
 
+    // CRC записанной программы не совпал
+    private bool is_crc_error = false;
+
     // прогресс
     private double progress = 0;
     /// <summary>
@@ -800,8 +803,8 @@ namespace tallelor
 
           // crcы
           uint dev_crc_value = BitConverter.ToUInt32(eevnt.other_data, 0);
-          // The local CRC covers the whole firmware array, using the word-wise algorithm in
-          // checksum.
+          // The local CRC covers the whole firmware array, 65536 bytes as written to pages 1..32,
+          // using the word-wise algorithm in checksum.
           uint crc_value = checksum.updater_calc_crc(firmware.ToArray());
 
           // проверяем
@@ -815,8 +818,9 @@ namespace tallelor
           else
           {
             WriteLog("ERROR! Invalid CRC!!!");
-            // On a mismatch the flag reset is skipped but the module is still rebooted. The run
-            // then reaches end without an exception, so the mismatch shows only in the log.
+            // On a mismatch the flag reset is skipped but the module is still rebooted. Its answer
+            // to the reboot then ends the run with the CRC error.
+            is_crc_error = true;
             state = WorkState.send_updater_reboot;
           }
 
@@ -888,6 +892,9 @@ namespace tallelor
       // найдено событие
       if (ev != null)
       {
+        if (is_crc_error)
+          throw new Exception(localization.Instance().bluetooth_updater_invalid_crc_error);
+
         // проверяем это событие ble_event_hci_command_complete
         if (ev is ble_event_hci_command_complete)
         {

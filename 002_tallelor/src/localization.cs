@@ -109,6 +109,7 @@ namespace tallelor
     public string bluetooth_updater_erase_sector_error       = "Ошибка выполнения команды очистки сектора!";
     public string bluetooth_updater_write_error              = "Ошибка выполнения команды записи!";
     public string bluetooth_updater_get_crc_error            = "Ошибка выполнения команды запроса CRC!";
+    public string bluetooth_updater_invalid_crc_error        = "CRC записанной программы не совпадает!";
     public string bluetooth_updater_reset_firmware_update_flag_size_error = "Ошибка сброса флага перепрошивки!";
     public string bluetooth_updater_reboot_error             = "Ошибка выполнения команды перезагрузки!";
     public string bluetooth_updater_exit_mode_error          = "Ошибка выхода из режима программирования!";
