@@ -64,6 +64,14 @@ public class blue_nrg_firmware_file_tests
   }
 
   [Fact]
+  public void a_save_into_a_missing_folder_throws()
+  {
+    blue_nrg_firmware_file file = new blue_nrg_firmware_file(WriteImage("ble.img", MakeImage(), 16896));
+
+    Assert.ThrowsAny<IOException>(() => file.Save(Path.Combine(folder, "missing", "edited.img")));
+  }
+
+  [Fact]
   public void a_wrong_size_or_a_name_without_img_is_refused()
   {
     Assert.Throws<Exception>(() => new blue_nrg_firmware_file(WriteImage("short.img", MakeImage(), 16895)));

@@ -69,31 +69,25 @@ namespace tallelor
         }
 
         /// <summary>
-        /// Writes the three parts back in file order as "X8" hex lines. Any exception, including
-        /// I/O errors, is swallowed, so a failed save leaves no trace for the caller.
+        /// Writes the three parts back in file order as "X8" hex lines. An I/O error, such as a
+        /// missing folder, is passed on to the caller.
         /// </summary>
         public void Save(string file_name)
         {
-            try
-            {
-                byte[] raw_data = new byte[boot_sector.Count + firmware_sectors.Count + ifr_sector.RawData.Count];
-                boot_sector.CopyTo(raw_data, 0);
-                firmware_sectors.CopyTo(raw_data, boot_sector.Count);
-                ifr_sector.RawData.CopyTo(raw_data, boot_sector.Count + firmware_sectors.Count);
+            byte[] raw_data = new byte[boot_sector.Count + firmware_sectors.Count + ifr_sector.RawData.Count];
+            boot_sector.CopyTo(raw_data, 0);
+            firmware_sectors.CopyTo(raw_data, boot_sector.Count);
+            ifr_sector.RawData.CopyTo(raw_data, boot_sector.Count + firmware_sectors.Count);
 
-                using (StreamWriter sw = new StreamWriter(file_name))
-                {
-                    // The length stays a multiple of 4 as long as the sections keep their loaded
-                    // sizes; otherwise ToUInt32 would read past the end.
-                    for (int ind = 0; ind < raw_data.Length; ind += 4)
-                    {
-                        UInt32 word_data = BitConverter.ToUInt32(raw_data, ind);
-                        sw.WriteLine(word_data.ToString("X8"));
-                    }
-                }
-            }
-            catch
+            using (StreamWriter sw = new StreamWriter(file_name))
             {
+                // The length stays a multiple of 4 as long as the sections keep their loaded
+                // sizes; otherwise ToUInt32 would read past the end.
+                for (int ind = 0; ind < raw_data.Length; ind += 4)
+                {
+                    UInt32 word_data = BitConverter.ToUInt32(raw_data, ind);
+                    sw.WriteLine(word_data.ToString("X8"));
+                }
             }
         }
     }
