@@ -59,7 +59,7 @@ namespace tallelor
       raw_data = new List<byte>(_raw_data);
 
       // пробегаемся по всей таблице
-      for (int i = 0; i < DataSize; i += RecordSize)
+      for (int i = 0; i + RecordSize <= DataSize; i += RecordSize)
       {
         // проверяем что это маркер
         if (raw_data[i] != RecordMarker)

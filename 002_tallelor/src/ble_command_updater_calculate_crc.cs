@@ -29,7 +29,7 @@ namespace tallelor
     /// <exception cref="System.Exception">не заданы данные</exception>
     /// <exception cref="System.Exception">неверные параметры блока данных</exception>
     public ble_command_updater_calculate_crc(data_block _data_to_crc) :
-      base(CommandCode, _data_to_crc.body)
+      base(CommandCode, _data_to_crc?.body)
     {
       // Holds the checked CRC range. Its body becomes the command parameters.
       if (_data_to_crc == null)

@@ -31,7 +31,7 @@ namespace tallelor
     /// <exception cref="System.Exception">не заданы данные</exception>
     /// <exception cref="System.Exception">неверные параметры блока для записи</exception>
     public ble_command_updater_write_data_block(data_block _data_to_write) :
-      base(CommandCode, _data_to_write.body)
+      base(CommandCode, _data_to_write?.body)
     {
       if (_data_to_write == null)
         throw new Exception(localization.Instance().bluetooth_updater_write_data_no_data_error);

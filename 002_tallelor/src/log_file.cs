@@ -88,7 +88,8 @@ namespace tallelor
           OpenFile();
         }
       }
-      catch {}
+      // A failed rotation leaves the writer closed: the file is opened again, so logging goes on.
+      catch { OpenFile(); }
     }
   }
 }
