@@ -30,16 +30,16 @@ namespace tallelor.usart_bootloader.commands
           AddData(i);
     }
     public usart_bootloader_command(byte _command, byte[] _data) : this(_command, new List<byte[]>{_data}) { }
-    protected void AddData(byte[] _data, byte checksum_start_value = 0xff)
+    protected void AddData(byte[] _data)
     {
-      // Null or empty blocks are dropped without an error, so no frame is built for them. The
-      // default seed sends a single byte with its complement; a list of several bytes (count and
-      // pages or sectors) is sent with the plain XOR of its bytes, seed 0.
+      // Null or empty blocks are dropped without an error, so no frame is built for them. A single
+      // byte is sent with its complement; several bytes (count and pages or sectors) with the
+      // plain XOR of their bytes.
       if ((_data != null) && (_data.Length > 0))
       {
         data.Add(_data);
         List<byte> l = new List<byte>(_data);
-        l.Add(Checksum(_data, checksum_start_value));
+        l.Add(Checksum(_data, (byte)((_data.Length == 1) ? 0xff : 0)));
         data_raw.Add(l.ToArray());
       }
     }
@@ -98,7 +98,7 @@ namespace tallelor.usart_bootloader.commands
         // checksum added by AddData.
         l.Add((byte)(page_numbers.Length - 1));
         l.AddRange(page_numbers);
-        AddData(l.ToArray(), 0);
+        AddData(l.ToArray());
       }
     }
   }
@@ -129,7 +129,7 @@ namespace tallelor.usart_bootloader.commands
         l.AddRange(BitConverter.GetBytes((ushort)(page_numbers.Length - 1)).Reverse());
         foreach (var p in page_numbers)
           l.AddRange(BitConverter.GetBytes(p).Reverse());
-        AddData(l.ToArray(), 0);
+        AddData(l.ToArray());
       }
     }
     public usart_bootloader_command_extended_erase_memory(MassEraseType erase_type) : base(CommandCode)
@@ -358,7 +358,7 @@ namespace tallelor.usart_bootloader.commands
       // An empty array gives (byte)(-1) = 0xFF as the count.
       l.Add((byte)(sector_codes.Length - 1));
       l.AddRange(sector_codes);
-      AddData(l.ToArray(), 0);
+      AddData(l.ToArray());
     }
   }
   
