@@ -39,7 +39,7 @@ namespace rendavel
             this.configuration_file_name_groupBox = new System.Windows.Forms.GroupBox();
             this.configuration_file_name_button = new System.Windows.Forms.Button();
             this.configuration_file_name_label = new System.Windows.Forms.Label();
-            this.confiruration_file_openFileDialog = new System.Windows.Forms.OpenFileDialog();
+            this.configuration_file_openFileDialog = new System.Windows.Forms.OpenFileDialog();
             this.uart_groupBox.SuspendLayout();
             this.configuration_file_name_groupBox.SuspendLayout();
             this.SuspendLayout();
@@ -169,10 +169,10 @@ namespace rendavel
             this.configuration_file_name_label.TabIndex = 0;
             this.configuration_file_name_label.Text = global::rendavel.Properties.Settings.Default.configuration_file_name;
             // 
-            // confiruration_file_openFileDialog
+            // configuration_file_openFileDialog
             // 
-            this.confiruration_file_openFileDialog.Filter = "BLE config|*.ble_config.xml";
-            this.confiruration_file_openFileDialog.SupportMultiDottedExtensions = true;
+            this.configuration_file_openFileDialog.Filter = "BLE config|*.ble_config.xml";
+            this.configuration_file_openFileDialog.SupportMultiDottedExtensions = true;
             // 
             // settings_Form
             // 
@@ -211,6 +211,6 @@ namespace rendavel
         private System.Windows.Forms.GroupBox configuration_file_name_groupBox;
         private System.Windows.Forms.Button configuration_file_name_button;
         private System.Windows.Forms.Label configuration_file_name_label;
-        private System.Windows.Forms.OpenFileDialog confiruration_file_openFileDialog;
+        private System.Windows.Forms.OpenFileDialog configuration_file_openFileDialog;
     }
 }

@@ -37,11 +37,11 @@ namespace rendavel
 
         private void configuration_file_name_button_Click(object sender, EventArgs e)
         {
-            if (confiruration_file_openFileDialog.ShowDialog() == DialogResult.OK)
+            if (configuration_file_openFileDialog.ShowDialog() == DialogResult.OK)
             {
                 // Through its binding, the label also writes the path into the settings; it
                 // reaches disk only on Save.
-                configuration_file_name_label.Text = confiruration_file_openFileDialog.FileName;
+                configuration_file_name_label.Text = configuration_file_openFileDialog.FileName;
             }
         }
 

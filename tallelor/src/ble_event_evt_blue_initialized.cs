@@ -22,7 +22,7 @@ namespace tallelor
     /// <summary>
     /// кода причины
     /// </summary>
-    public const int ReasonCodeInsex = 2;
+    public const int ReasonCodeIndex = 2;
     #endregion
 
     #region перечисления
@@ -77,12 +77,12 @@ namespace tallelor
         throw new Exception("Неверный формат сообщений инициализации!");
 
       // проверяем код причины
-      if (!Enum.IsDefined(typeof(ReasonCode), data[ReasonCodeInsex]))
+      if (!Enum.IsDefined(typeof(ReasonCode), data[ReasonCodeIndex]))
         throw new Exception("Неверное значение причины возникновения события инициализации!");
 
       // The reason comes from data byte 2, which the check above guarantees is one of the four
       // defined values.
-      reason = (ReasonCode)data[ReasonCodeInsex];
+      reason = (ReasonCode)data[ReasonCodeIndex];
     }
   }
 }

@@ -16,7 +16,7 @@ namespace tallelor
         public const int BootSectorSize = 0x0800;
         public const int FirmwareFirstSectorOffset = 0x0800;
         public const int FirmwareSectorSize = 0xF800;
-        public const int IFRSectorOffser = 0x10000;
+        public const int IFRSectorOffset = 0x10000;
 
         public readonly string file_name;
         private List<byte> firmware = new List<byte>();
@@ -54,18 +54,18 @@ namespace tallelor
 
             // 0x10000 + 0x0800 = 0x10800 bytes, which is 16896 text lines of 4 bytes each; any
             // other count is rejected before slicing.
-            if (firmware.Count != IFRSectorOffser + 0x0800)
+            if (firmware.Count != IFRSectorOffset + 0x0800)
             {
                 throw new Exception("Invalid BlueNRG firmware size!");
             }
 
             // The boot sector and firmware sectors are contiguous: 0x0000 + 0x0800 = 0x0800 and
-            // 0x0800 + 0xF800 = 0x10000 = IFRSectorOffser.
+            // 0x0800 + 0xF800 = 0x10000 = IFRSectorOffset.
             boot_sector = firmware.GetRange(BootSectorOffset, BootSectorSize);
             firmware_sectors = firmware.GetRange(FirmwareFirstSectorOffset, FirmwareSectorSize);
             // The IFR slice is taken with BootSectorSize (0x0800), which matches ifr.IFRSize; the
             // ifr constructor throws if the two ever differ.
-            ifr_sector = new ifr(firmware.GetRange(IFRSectorOffser, BootSectorSize).ToArray());
+            ifr_sector = new ifr(firmware.GetRange(IFRSectorOffset, BootSectorSize).ToArray());
         }
 
         /// <summary>

@@ -494,23 +494,23 @@ namespace tallelor
         // проверяем это событие
         if (ev is ble_event_evt_blue_initialized)
         {
-          var eevnt = ev as ble_event_evt_blue_initialized;
+          var initialized_event = ev as ble_event_evt_blue_initialized;
           // Every reason is logged. Only the three updater reasons skip the start command; a
           // normal boot goes on to send updater start. Events of other types are dropped and
           // polling continues until the timeout.
-          if (eevnt.reason == ble_event_evt_blue_initialized.ReasonCode.updater_mode_because_command)
+          if (initialized_event.reason == ble_event_evt_blue_initialized.ReasonCode.updater_mode_because_command)
             WriteLog("update reason: command");
-          if (eevnt.reason == ble_event_evt_blue_initialized.ReasonCode.updater_mode_because_bad_ble_flag)
+          if (initialized_event.reason == ble_event_evt_blue_initialized.ReasonCode.updater_mode_because_bad_ble_flag)
             WriteLog("update reason: bad ble flag");
-          if (eevnt.reason == ble_event_evt_blue_initialized.ReasonCode.updater_mode_because_irq_pin_low)
+          if (initialized_event.reason == ble_event_evt_blue_initialized.ReasonCode.updater_mode_because_irq_pin_low)
             WriteLog("update reason: irq pin low");
-          if (eevnt.reason == ble_event_evt_blue_initialized.ReasonCode.application_started_properly)
+          if (initialized_event.reason == ble_event_evt_blue_initialized.ReasonCode.application_started_properly)
             WriteLog("normal boot");
 
           // проверяем режим
-          if (eevnt.reason == ble_event_evt_blue_initialized.ReasonCode.updater_mode_because_command ||
-              eevnt.reason == ble_event_evt_blue_initialized.ReasonCode.updater_mode_because_bad_ble_flag ||
-              eevnt.reason == ble_event_evt_blue_initialized.ReasonCode.updater_mode_because_irq_pin_low)
+          if (initialized_event.reason == ble_event_evt_blue_initialized.ReasonCode.updater_mode_because_command ||
+              initialized_event.reason == ble_event_evt_blue_initialized.ReasonCode.updater_mode_because_bad_ble_flag ||
+              initialized_event.reason == ble_event_evt_blue_initialized.ReasonCode.updater_mode_because_irq_pin_low)
           {
             // перешли в режим updater`а
             state = WorkState.send_updater_buffer_size;
@@ -547,18 +547,18 @@ namespace tallelor
         // проверяем это событие
         if (ev is ble_event_evt_blue_initialized)
         {
-          var eevnt = ev as ble_event_evt_blue_initialized;
-          if (eevnt.reason == ble_event_evt_blue_initialized.ReasonCode.updater_mode_because_command)
+          var initialized_event = ev as ble_event_evt_blue_initialized;
+          if (initialized_event.reason == ble_event_evt_blue_initialized.ReasonCode.updater_mode_because_command)
             WriteLog("update reason: command");
-          if (eevnt.reason == ble_event_evt_blue_initialized.ReasonCode.updater_mode_because_bad_ble_flag)
+          if (initialized_event.reason == ble_event_evt_blue_initialized.ReasonCode.updater_mode_because_bad_ble_flag)
             WriteLog("update reason: bad ble flag");
-          if (eevnt.reason == ble_event_evt_blue_initialized.ReasonCode.updater_mode_because_irq_pin_low)
+          if (initialized_event.reason == ble_event_evt_blue_initialized.ReasonCode.updater_mode_because_irq_pin_low)
             WriteLog("update reason: irq pin low");
 
           // проверяем режим
-          if (eevnt.reason != ble_event_evt_blue_initialized.ReasonCode.updater_mode_because_command &&
-              eevnt.reason != ble_event_evt_blue_initialized.ReasonCode.updater_mode_because_bad_ble_flag &&
-              eevnt.reason != ble_event_evt_blue_initialized.ReasonCode.updater_mode_because_irq_pin_low)
+          if (initialized_event.reason != ble_event_evt_blue_initialized.ReasonCode.updater_mode_because_command &&
+              initialized_event.reason != ble_event_evt_blue_initialized.ReasonCode.updater_mode_because_bad_ble_flag &&
+              initialized_event.reason != ble_event_evt_blue_initialized.ReasonCode.updater_mode_because_irq_pin_low)
           {
             // After updater start, anything but an updater-mode reason ends the run with an error.
             throw new Exception(localization.Instance().bluetooth_updater_enter_boot_mode_error);
@@ -593,12 +593,12 @@ namespace tallelor
         // проверяем это событие ble_event_hci_command_complete
         if (ev is ble_event_hci_command_complete)
         {
-          var eevnt = ev as ble_event_hci_command_complete;
-          if (eevnt.status != ble_event_hci_command_complete.StatusSuccess)
+          var complete_event = ev as ble_event_hci_command_complete;
+          if (complete_event.status != ble_event_hci_command_complete.StatusSuccess)
             throw new Exception(localization.Instance().bluetooth_updater_get_buffer_size_error);
 
           // размер буфера
-          buffer_size = BitConverter.ToUInt16(eevnt.other_data, 0);
+          buffer_size = BitConverter.ToUInt16(complete_event.other_data, 0);
 
           // progresss
           int total_packets = firmware.Count / buffer_size;
@@ -644,8 +644,8 @@ namespace tallelor
         // проверяем это событие ble_event_hci_command_complete
         if (ev is ble_event_hci_command_complete)
         {
-          var eevnt = ev as ble_event_hci_command_complete;
-          if (eevnt.status != ble_event_hci_command_complete.StatusSuccess)
+          var complete_event = ev as ble_event_hci_command_complete;
+          if (complete_event.status != ble_event_hci_command_complete.StatusSuccess)
             throw new Exception(localization.Instance().bluetooth_updater_set_firmware_update_flag_size_error);
 
           // erase blue flag done
@@ -698,8 +698,8 @@ namespace tallelor
         // проверяем это событие ble_event_hci_command_complete
         if (ev is ble_event_hci_command_complete)
         {
-          var eevnt = ev as ble_event_hci_command_complete;
-          if (eevnt.status != ble_event_hci_command_complete.StatusSuccess)
+          var complete_event = ev as ble_event_hci_command_complete;
+          if (complete_event.status != ble_event_hci_command_complete.StatusSuccess)
             throw new Exception(localization.Instance().bluetooth_updater_erase_sector_error);
 
           // увеличиваем счетчик
@@ -757,8 +757,8 @@ namespace tallelor
         // проверяем это событие ble_event_hci_command_complete
         if (ev is ble_event_hci_command_complete)
         {
-          var eevnt = ev as ble_event_hci_command_complete;
-          if (eevnt.status != ble_event_hci_command_complete.StatusSuccess)
+          var complete_event = ev as ble_event_hci_command_complete;
+          if (complete_event.status != ble_event_hci_command_complete.StatusSuccess)
             throw new Exception(localization.Instance().bluetooth_updater_write_error);
 
           // увеличиваем количество прочитанных байт
@@ -797,12 +797,12 @@ namespace tallelor
         // проверяем это событие ble_event_hci_command_complete
         if (ev is ble_event_hci_command_complete)
         {
-          var eevnt = ev as ble_event_hci_command_complete;
-          if (eevnt.status != ble_event_hci_command_complete.StatusSuccess || eevnt.other_data.Length != 4)
+          var complete_event = ev as ble_event_hci_command_complete;
+          if (complete_event.status != ble_event_hci_command_complete.StatusSuccess || complete_event.other_data.Length != 4)
             throw new Exception(localization.Instance().bluetooth_updater_get_crc_error);
 
           // crcы
-          uint dev_crc_value = BitConverter.ToUInt32(eevnt.other_data, 0);
+          uint dev_crc_value = BitConverter.ToUInt32(complete_event.other_data, 0);
           // The local CRC covers the whole firmware array, 65536 bytes as written to pages 1..32,
           // using the word-wise algorithm in checksum.
           uint crc_value = checksum.updater_calc_crc(firmware.ToArray());
@@ -854,8 +854,8 @@ namespace tallelor
         // проверяем это событие ble_event_hci_command_complete
         if (ev is ble_event_hci_command_complete)
         {
-          var eevnt = ev as ble_event_hci_command_complete;
-          if (eevnt.status != ble_event_hci_command_complete.StatusSuccess)
+          var complete_event = ev as ble_event_hci_command_complete;
+          if (complete_event.status != ble_event_hci_command_complete.StatusSuccess)
           {
             WriteLog("updater flag reset invalid status...");
             throw new Exception(localization.Instance().bluetooth_updater_reset_firmware_update_flag_size_error);
@@ -898,8 +898,8 @@ namespace tallelor
         // проверяем это событие ble_event_hci_command_complete
         if (ev is ble_event_hci_command_complete)
         {
-          var eevnt = ev as ble_event_hci_command_complete;
-          if (eevnt.status != ble_event_hci_command_complete.StatusSuccess)
+          var complete_event = ev as ble_event_hci_command_complete;
+          if (complete_event.status != ble_event_hci_command_complete.StatusSuccess)
             throw new Exception(localization.Instance().bluetooth_updater_reboot_error);
 
           // updater flag done
@@ -910,10 +910,10 @@ namespace tallelor
         }
         else if (ev is ble_event_evt_blue_initialized)
         {
-          var eevnt = ev as ble_event_evt_blue_initialized;
+          var initialized_event = ev as ble_event_evt_blue_initialized;
           // The reboot may be answered either by a command complete or by a fresh initialized
           // event. After the event, only a normal application start is accepted.
-          if (eevnt.reason != ble_event_evt_blue_initialized.ReasonCode.application_started_properly)
+          if (initialized_event.reason != ble_event_evt_blue_initialized.ReasonCode.application_started_properly)
             throw new Exception(localization.Instance().bluetooth_updater_exit_mode_error);
 
           // updater flag done

@@ -47,7 +47,7 @@ namespace tallelor.usart_bootloader.commands
     {
       return null;
     }
-    protected byte[] GetDataRespose(byte[] data)
+    protected byte[] GetDataResponse(byte[] data)
     {
       try
       {
@@ -174,7 +174,7 @@ namespace tallelor.usart_bootloader.commands
     public override object ParseDataResponse(byte[] data)
     {
       object r = null;
-      byte[] l = GetDataRespose(data);
+      byte[] l = GetDataResponse(data);
       if (l != null)
       {
         // The first byte is the count minus one, e.g. 0x0B means 12 more bytes. Together with the
@@ -210,7 +210,7 @@ namespace tallelor.usart_bootloader.commands
     public override object ParseDataResponse(byte[] data)
     {
       object r = null;
-      byte[] l = GetDataRespose(data);
+      byte[] l = GetDataResponse(data);
       if (l != null)
       {
         // Accepts only a count byte of 1 and two PID bytes.
@@ -254,7 +254,7 @@ namespace tallelor.usart_bootloader.commands
     public override object ParseDataResponse(byte[] data)
     {
       object r = null;
-      byte[] l = GetDataRespose(data);
+      byte[] l = GetDataResponse(data);
       if (l != null)
       {
         // Unlike GET, the version reply has no count byte. It is exactly the version byte and the

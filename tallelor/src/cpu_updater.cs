@@ -278,13 +278,13 @@ namespace tallelor
 
                     case WorkState.send_synchronization_code:
                         {
-                            SendSynchronizaionCode();
+                            SendSynchronizationCode();
                             break;
                         }
 
                     case WorkState.read_synchronization_response:
                         {
-                            ReadSynchronizaionResponse();
+                            ReadSynchronizationResponse();
                             break;
                         }
 
@@ -302,7 +302,7 @@ namespace tallelor
 
                     case WorkState.read_get_response:
                         {
-                            ReadGetResposne();
+                            ReadGetResponse();
                             break;
                         }
 
@@ -373,7 +373,7 @@ namespace tallelor
             state = WorkState.send_synchronization_code;
         }
 
-        private void SendSynchronizaionCode()
+        private void SendSynchronizationCode()
         {
             // Sends up to 100 sync bytes, each followed by a 10 ms wait for an ACK, before giving
             // up.
@@ -390,7 +390,7 @@ namespace tallelor
             }
         }
 
-        private void ReadSynchronizaionResponse()
+        private void ReadSynchronizationResponse()
         {
             byte[] data = Read();
 
@@ -445,7 +445,7 @@ namespace tallelor
             }
         }
 
-        private void ReadGetResposne()
+        private void ReadGetResponse()
         {
             // Response bytes can arrive over several calls, so they are collected until the
             // command's parser recognises a full reply.
@@ -496,12 +496,12 @@ namespace tallelor
 
                 // Pads the last block with 0xFF to a multiple of 4 bytes. Example: 6 bytes left
                 // gives 2 pad bytes. write_size then passes firmware.Length, and the loop ends.
-                int incorrect_packet_size = (4 - (packet_size % 4)) % 4;
-                for (int i = 0; i < incorrect_packet_size; i++)
+                int padding_size = (4 - (packet_size % 4)) % 4;
+                for (int i = 0; i < padding_size; i++)
                 {
                     packet_raw.Add(0xFF);
                 }
-                packet_size += incorrect_packet_size;
+                packet_size += padding_size;
                 
                 WriteCommand(new usart_bootloader_command_write_memory(FlashMemoryStartAddress + (uint)write_size, packet_raw.ToArray()));
                 write_size += packet_size;
