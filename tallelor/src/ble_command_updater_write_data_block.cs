@@ -64,9 +64,9 @@ namespace tallelor
         // проверки
         if (_data == null)
           throw new Exception(localization.Instance().bluetooth_updater_write_data_no_data_block_error);
-        // The offset plus the data length must stay within 65536 bytes, the same limit that
+        // The offset plus the data length must stay within MaxDataSize, the same limit that
         // SendUpdaterWriteDataBlock loops to.
-        if (_data_offset + _data.Length > 65536)
+        if (_data_offset + _data.Length > ble_command.MaxDataSize)
           throw new Exception(localization.Instance().bluetooth_updater_write_data_max_size_error);
 
         data_offset = _data_offset;

@@ -80,10 +80,10 @@ namespace tallelor
       {
         // Takes the first 0x04 byte in the buffer as a frame start. Any bytes before it are
         // discarded together with the frame.
-        int index_of_message = data.IndexOf((byte)0x04);
-        if (index_of_message >= 0 && index_of_message + 2 < data.Count)
+        int index_of_message = data.IndexOf(EventHeader);
+        if (index_of_message >= 0 && index_of_message + EventLengthIndex < data.Count)
         {
-          int data_length = data[index_of_message + 2];
+          int data_length = data[index_of_message + EventLengthIndex];
           // An incomplete frame returns null and leaves the buffer untouched, so more bytes can
           // arrive.
           if (index_of_message + EventHeaderSize + data_length <= data.Count)

@@ -54,7 +54,7 @@ namespace tallelor
 
             // 0x10000 + 0x0800 = 0x10800 bytes, which is 16896 text lines of 4 bytes each; any
             // other count is rejected before slicing.
-            if (firmware.Count != IFRSectorOffset + 0x0800)
+            if (firmware.Count != IFRSectorOffset + ifr.IFRSize)
             {
                 throw new Exception("Invalid BlueNRG firmware size!");
             }
@@ -63,9 +63,7 @@ namespace tallelor
             // 0x0800 + 0xF800 = 0x10000 = IFRSectorOffset.
             boot_sector = firmware.GetRange(BootSectorOffset, BootSectorSize);
             firmware_sectors = firmware.GetRange(FirmwareFirstSectorOffset, FirmwareSectorSize);
-            // The IFR slice is taken with BootSectorSize (0x0800), which matches ifr.IFRSize; the
-            // ifr constructor throws if the two ever differ.
-            ifr_sector = new ifr(firmware.GetRange(IFRSectorOffset, BootSectorSize).ToArray());
+            ifr_sector = new ifr(firmware.GetRange(IFRSectorOffset, ifr.IFRSize).ToArray());
         }
 
         /// <summary>

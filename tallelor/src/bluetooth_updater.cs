@@ -667,7 +667,7 @@ namespace tallelor
     {
 
       // проверяем границы
-      if (erase_page <= 32)
+      if (erase_page <= ble_command.MaxValidSectorNumber)
       {
         // отправляем команду
         SendCommand(new ble_command_updater_erase_sector(erase_page), WorkState.read_updater_erase_sector_response);
@@ -717,7 +717,7 @@ namespace tallelor
     private void SendUpdaterWriteDataBlock()
     {
       // проверяем граници
-      if (write_size < firmware.Count() && write_size < 65536)
+      if (write_size < firmware.Count() && write_size < ble_command.MaxDataSize)
       {
         // определяем размер части
         write_data_part_length = ((firmware.Count() - write_size) >= buffer_size) ? buffer_size : (firmware.Count() - write_size);
@@ -730,9 +730,8 @@ namespace tallelor
           new ble_command_updater_write_data_block.data_block((uint)write_size, data_part)),
           WorkState.read_updater_write_data_block_response);
 
-        // The logged address uses the same base as the write command's StartAddress, 0x10010800,
-        // which is the start of page 1.
-        WriteLog("writing at: " + (0x10010800 + write_size).ToString("X8") + " " + write_data_part_length.ToString() + " bytes");
+        // The logged address is the write command's, from the start of page 1.
+        WriteLog("writing at: " + (ble_command_updater_write_data_block.data_block.StartAddress + write_size).ToString("X8") + " " + write_data_part_length.ToString() + " bytes");
       }
       else
       {

@@ -116,8 +116,8 @@ namespace tallelor
             // Each 256-byte block counts once for writing and once for reading back, plus three
             // steps for sync, get and erase. Example: 1000 bytes gives 4 blocks, 4*2+3 = 11 steps,
             // about 9.09% each.
-            int total_packet_number = firmware.Length / 256;
-            if ((firmware.Length % 256) != 0)
+            int total_packet_number = firmware.Length / usart_bootloader_command_write_memory.MaxDataSize;
+            if ((firmware.Length % usart_bootloader_command_write_memory.MaxDataSize) != 0)
             {
                 total_packet_number++;
             }
@@ -191,8 +191,8 @@ namespace tallelor
         }
 
         /// <summary>
-        /// Blocks until one byte arrives or read_timer, restarted by the last Write, expires. 0x79
-        /// is ACK and 0x1F is NACK; any other byte fails.
+        /// Blocks until one byte arrives or read_timer, restarted by the last Write, expires. Any
+        /// byte but ACK fails.
         /// </summary>
         private void WaitAck()
         {
@@ -208,12 +208,12 @@ namespace tallelor
             }
 
             byte[] data = Read(1);
-            if (data.Contains((byte)0x1F) == true)
+            if (data.Contains(usart_bootloader_command.NACK) == true)
             {
                 WriteLog("Error! NACK found!");
                 throw new Exception(localization.Instance().cpu_updater_nack_error);
             }
-            else if (data.Contains((byte)0x79) == false)
+            else if (data.Contains(usart_bootloader_command.ACK) == false)
             {
                 WriteLog("Error! No ACK found (" + data[0].ToString("X2") + ")!");
                 throw new Exception(localization.Instance().cpu_updater_ack_not_found_error);
@@ -379,7 +379,7 @@ namespace tallelor
             // up.
             if (synchronization_counter++ < SynchronizationMaxNumber)
             {
-                Write(new byte[] { 0x7F });
+                Write(new byte[] { usart_bootloader_command.Start });
                 wait_timer.Start();
                 state = WorkState.read_synchronization_response;
             }
@@ -398,7 +398,7 @@ namespace tallelor
             // until read_timer expires.
             if ((data != null) && (data.Length > 0))
             {
-                if (data.Contains((byte)0x79) == true)
+                if (data.Contains(usart_bootloader_command.ACK) == true)
                 {
                     IncrementProgress();
                     WriteLog("synchronization done...");
@@ -454,9 +454,8 @@ namespace tallelor
             if ((response != null) && (response is usart_bootloader_command_get.response))
             {
                 usart_bootloader_command_get.response get_response = response as usart_bootloader_command_get.response;
-                // 0x44 in the Get command list selects extended erase instead of the plain erase
-                // command.
-                is_extended_erase_supported = get_response.supported_commands.Contains((byte)0x44);
+                // Extended erase in the Get command list is used instead of the plain erase command.
+                is_extended_erase_supported = get_response.supported_commands.Contains(usart_bootloader_command_extended_erase_memory.CommandCode);
                 WriteLog("bootloader version: " + get_response.version.ToString() + "." + get_response.sub_version.ToString());
                 WriteLog("supported commands: " + BitConverter.ToString(get_response.supported_commands).Replace('-', ' '));
                 IncrementProgress();
@@ -491,7 +490,7 @@ namespace tallelor
         {
             if (write_size < firmware.Length)
             {
-                int packet_size = ((firmware.Length - write_size) >= 256) ? 256 : (firmware.Length - write_size);
+                int packet_size = ((firmware.Length - write_size) >= usart_bootloader_command_write_memory.MaxDataSize) ? usart_bootloader_command_write_memory.MaxDataSize : (firmware.Length - write_size);
                 List<byte> packet_raw = new List<byte>(firmware.Skip(write_size).Take(packet_size).ToArray());
 
                 // Pads the last block with 0xFF to a multiple of 4 bytes. Example: 6 bytes left
@@ -526,7 +525,7 @@ namespace tallelor
             {
                 // Reads back only the real length without padding, so the readback can be compared
                 // byte for byte with the firmware.
-                current_read_size = ((firmware.Length - read_size) >= 256) ? 256 : (firmware.Length - read_size);
+                current_read_size = ((firmware.Length - read_size) >= usart_bootloader_command_read_memory.MaxDataSize) ? usart_bootloader_command_read_memory.MaxDataSize : (firmware.Length - read_size);
 
                 WriteCommand(new usart_bootloader_command_read_memory(FlashMemoryStartAddress + (uint)read_size, current_read_size));
                 wait_timer.Start(ReadTimeout_ms);

@@ -30,9 +30,8 @@ namespace tallelor
     {
       try
       {
-        // One millisecond is 10 000 ticks. The long cast keeps large values from overflowing int,
-        // e.g. 500 ms gives 5 000 000 ticks.
-        timeout_period = (long)timeout_ms * 10000;
+        // One millisecond is 10 000 ticks, counted in long, e.g. 500 ms gives 5 000 000 ticks.
+        timeout_period = timeout_ms * TimeSpan.TicksPerMillisecond;
         Start();
       }
       catch {}
