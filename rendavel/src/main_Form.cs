@@ -93,10 +93,10 @@ namespace rendavel
 			{
 				EnableControls(false);
 
-				if (!(!String.IsNullOrEmpty(Properties.Settings.Default.configuration_file_name)))
+				if (String.IsNullOrEmpty(Properties.Settings.Default.configuration_file_name))
 					throw new Exception(localization.Instance().main_form_no_config_file_error);
 
-				if (!(!String.IsNullOrEmpty(Properties.Settings.Default.uart_baudrate)))
+				if (String.IsNullOrEmpty(Properties.Settings.Default.uart_baudrate))
 					throw new Exception(localization.Instance().main_form_no_uart_baubrate_error);
 
 
@@ -134,13 +134,13 @@ namespace rendavel
 				string cpu_translator_fw = null;
 				string bluetooth_fw = null;
 
-				if (!(String.IsNullOrEmpty(cfg.cpu_firmware_file_name)))
+				if (!String.IsNullOrEmpty(cfg.cpu_firmware_file_name))
 					cpu_fw = cfg_path + Path.DirectorySeparatorChar + cfg.cpu_firmware_file_name;
 
-				if (!(String.IsNullOrEmpty(cfg.cpu_translator_firmware_file_name)))
+				if (!String.IsNullOrEmpty(cfg.cpu_translator_firmware_file_name))
 					cpu_translator_fw = cfg_path + Path.DirectorySeparatorChar + cfg.cpu_translator_firmware_file_name;
 
-				if (!(String.IsNullOrEmpty(cfg.bluetooth_firmware_file_name)))
+				if (!String.IsNullOrEmpty(cfg.bluetooth_firmware_file_name))
 					bluetooth_fw = cfg_path + Path.DirectorySeparatorChar + cfg.bluetooth_firmware_file_name;
 
 				using (ble_updater_manager manager = new ble_updater_manager(Properties.Settings.Default.uart_name, cfg.baudrate, cpu_fw, cpu_translator_fw, bluetooth_fw))

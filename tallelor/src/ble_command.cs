@@ -55,7 +55,7 @@ namespace tallelor
     public ble_command(UInt16 cmd_code, byte[] cmd_data = null)
     {
       command_code = cmd_code;
-      command_data = (cmd_data != null ? cmd_data : (new byte[0]));
+      command_data = cmd_data ?? new byte[0];
 
       var lst = new List<byte>();
       lst.Add(CommandHeader);                       // заголовок команды

@@ -63,7 +63,7 @@ namespace tallelor
 
         // The start sector plus the count must not exceed 33. For example, 1 + 32 = 33 is accepted
         // and 2 + 32 is rejected.
-        if ((uint)((uint)_start_sector + (uint)_sector_number) > (MaxValidSectorNumber + 1))
+        if (_start_sector + (uint)_sector_number > MaxValidSectorNumber + 1)
           throw new Exception(localization.Instance().bluetooth_updater_calculate_crc_max_sector_number_error);
 
         start_sector = _start_sector;
@@ -72,7 +72,7 @@ namespace tallelor
         var lst = new List<byte>();
         // The parameters are a 4-byte little-endian address followed by a 1-byte count, 5 bytes in
         // total. Sector 1 gives 0x10010800.
-        lst.AddRange(BitConverter.GetBytes((UInt32)(BaseAddress + PageSize * start_sector)));
+        lst.AddRange(BitConverter.GetBytes(BaseAddress + PageSize * start_sector));
         lst.Add((byte)sector_number);
 
         body = lst.ToArray();

@@ -23,7 +23,7 @@ namespace tallelor
     /// 1 gives 0x10010800.
     /// </summary>
     public ble_command_updater_erase_sector(UInt32 _sector_number) :
-      base(CommandCode, BitConverter.GetBytes((UInt32)(BaseAddress + PageSize * _sector_number)))
+      base(CommandCode, BitConverter.GetBytes(BaseAddress + PageSize * _sector_number))
     {
       if (_sector_number < MinValidSectorNumber || _sector_number > MaxValidSectorNumber)
         throw new Exception(localization.Instance().bluetooth_updater_erase_sector_invalid_number_error);

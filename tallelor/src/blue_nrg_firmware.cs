@@ -124,9 +124,6 @@ namespace tallelor
 
                 return raw_data;
             }
-            private set
-            {
-            }
         }
 
         public ifr(byte[] _raw_data)

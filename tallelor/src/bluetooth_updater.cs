@@ -717,10 +717,10 @@ namespace tallelor
     private void SendUpdaterWriteDataBlock()
     {
       // проверяем граници
-      if (write_size < firmware.Count() && write_size < ble_command.MaxDataSize)
+      if (write_size < firmware.Count && write_size < ble_command.MaxDataSize)
       {
         // определяем размер части
-        write_data_part_length = ((firmware.Count() - write_size) >= buffer_size) ? buffer_size : (firmware.Count() - write_size);
+        write_data_part_length = ((firmware.Count - write_size) >= buffer_size) ? buffer_size : (firmware.Count - write_size);
 
         // копируем данные
         byte[] data_part = firmware.GetRange(write_size, write_data_part_length).ToArray();

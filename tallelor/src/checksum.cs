@@ -32,8 +32,8 @@ namespace tallelor
 
         for (int j = 0; j < 32; j++)
         {
-          UInt32 tmp = ((UInt32)(crc_32b) >> 31) & 1;
-          crc_32b = (UInt32)(crc_32b) << 1;
+          UInt32 tmp = (crc_32b >> 31) & 1;
+          crc_32b = crc_32b << 1;
           crc_32b ^= tmp * CRC32_Poly;
         }
       }

@@ -89,7 +89,7 @@ namespace tallelor.usart_bootloader.commands
 
       // A null list, or any 0xff in the list, turns the request into a full erase. The listed
       // pages are then ignored.
-      if ((page_numbers == null) || ((page_numbers != null) && page_numbers.Contains(EraseAllPages)))
+      if ((page_numbers == null) || page_numbers.Contains(EraseAllPages))
         AddData(new byte[] {EraseAllPages});
       else
       {
@@ -119,7 +119,7 @@ namespace tallelor.usart_bootloader.commands
         throw new Exception(localization.Instance().cpu_updater_erase_page_number_error);
 
       // A page number above 65519 falls back to a global mass erase instead of an error.
-      if ((page_numbers == null) || ((page_numbers != null) && page_numbers.Any(p => p > MaxPageNumber)))
+      if ((page_numbers == null) || page_numbers.Any(p => p > MaxPageNumber))
         AddMassErase(MassEraseType.global);
       else
       {
@@ -142,7 +142,7 @@ namespace tallelor.usart_bootloader.commands
       l.AddRange(BitConverter.GetBytes((ushort)erase_type).Reverse());
       // The checksum here is 0xFFFF - code truncated to a byte, e.g. global 0xFFFF gives 0x00, and
       // bank1 0xFFFE gives 0x01, which equals 0xFF ^ 0xFE.
-      l.Add((byte)((ushort)65535 - (ushort)erase_type));
+      l.Add((byte)(65535 - (ushort)erase_type));
 
       // This bypasses AddData, so the mass-erase code is not added to data, only to data_raw.
       data_raw.Add(l.ToArray());
@@ -273,7 +273,7 @@ namespace tallelor.usart_bootloader.commands
     
     public usart_bootloader_command_go(uint address) : base(CommandCode)
     {
-      List<byte> l = new List<byte>(BitConverter.GetBytes(address).Reverse().ToArray());
+      List<byte> l = new List<byte>(BitConverter.GetBytes(address).Reverse());
       // The address is big-endian, followed by the XOR of its four bytes. The first byte is used
       // as the seed, so no 0xff inversion takes place.
       l.Add(Checksum(l.GetRange(1, l.Count - 1).ToArray(), l[0]));
@@ -310,7 +310,7 @@ namespace tallelor.usart_bootloader.commands
       if ((size < MinDataSize)  || (size > MaxDataSize))
         throw new Exception(localization.Instance().cpu_updater_read_memory_invalid_read_length_error);
 
-      List<byte> l = new List<byte>(BitConverter.GetBytes(address).Reverse().ToArray());
+      List<byte> l = new List<byte>(BitConverter.GetBytes(address).Reverse());
       l.Add(Checksum(l.GetRange(1, l.Count - 1).ToArray(), l[0]));
       data_raw.Add(l.ToArray());
       
@@ -331,7 +331,7 @@ namespace tallelor.usart_bootloader.commands
       if ((data == null) || (data.Length > MaxDataSize))
         throw new Exception(localization.Instance().cpu_updater_write_memory_invalid_write_length_error);
 
-      List<byte> l = new List<byte>(BitConverter.GetBytes(address).Reverse().ToArray());
+      List<byte> l = new List<byte>(BitConverter.GetBytes(address).Reverse());
       l.Add(Checksum(l.GetRange(1, l.Count - 1).ToArray(), l[0]));
       data_raw.Add(l.ToArray());
 

@@ -428,7 +428,7 @@ namespace tallelor
                 WriteCommand(new usart_bootloader_command_get());
                 state = WorkState.read_get_response;
             }
-            catch(Exception ex)
+            catch(Exception)
             {
                 // A failed Get restarts the whole sequence from boot mode, and its progress, up
                 // to 10 times in total, before the error is passed on.
@@ -440,7 +440,7 @@ namespace tallelor
                 }
                 else
                 {
-                    throw ex;
+                    throw;
                 }
             }
         }
@@ -451,7 +451,7 @@ namespace tallelor
             // command's parser recognises a full reply.
             buffer.AddRange(Read() ?? new byte[0]);
             object response = current_command.ParseDataResponse(buffer.ToArray());
-            if ((response != null) && (response is usart_bootloader_command_get.response))
+            if (response is usart_bootloader_command_get.response)
             {
                 usart_bootloader_command_get.response get_response = response as usart_bootloader_command_get.response;
                 // Extended erase in the Get command list is used instead of the plain erase command.
@@ -474,7 +474,7 @@ namespace tallelor
             WriteLog("erasing...");
             if (is_extended_erase_supported == true)
             {
-                WriteCommand(new usart_bootloader_command_extended_erase_memory((ushort[])null), EraseTimeout_ms);
+                WriteCommand(new usart_bootloader_command_extended_erase_memory(null), EraseTimeout_ms);
             }
             else
             {
@@ -491,7 +491,7 @@ namespace tallelor
             if (write_size < firmware.Length)
             {
                 int packet_size = ((firmware.Length - write_size) >= usart_bootloader_command_write_memory.MaxDataSize) ? usart_bootloader_command_write_memory.MaxDataSize : (firmware.Length - write_size);
-                List<byte> packet_raw = new List<byte>(firmware.Skip(write_size).Take(packet_size).ToArray());
+                List<byte> packet_raw = new List<byte>(firmware.Skip(write_size).Take(packet_size));
 
                 // Pads the last block with 0xFF to a multiple of 4 bytes. Example: 6 bytes left
                 // gives 2 pad bytes. write_size then passes firmware.Length, and the loop ends.
