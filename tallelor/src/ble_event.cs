@@ -47,7 +47,7 @@ namespace tallelor
     #endregion
 
     /// <summary>
-    /// куллектор
+    /// конструктор
     /// </summary>
     /// <param name="raw_data">сырые данные</param>
     /// <exception cref="System.Exception">неверный заголовок или длина сообщения</exception>

@@ -480,7 +480,7 @@ namespace tallelor
     }
 
     /// <summary>
-    /// чение события initialized event после reset
+    /// чтение события initialized event после reset
     /// </summary>
     /// <exception cref="System.Exception">ошибка перехода в updater</exception>
     private void ReadInitializedEvent()

@@ -107,8 +107,8 @@ namespace tallelor
             port.DiscardOutBuffer();
             port.Handshake = Handshake.None;
 
-            // RTS drives the boot pin inverted and DTR drives reset inverted, as the existing
-            // comments note; SetBootMode(true) therefore clears RTS.
+            // RTS drives the boot pin inverted and DTR drives reset inverted, as noted beside
+            // them; SetBootMode(true) therefore clears RTS.
             port.RtsEnable = true;      //boot (0 - boot mode)
             port.DtrEnable = false;      //reset (1 - boot mode)
             Reset();
