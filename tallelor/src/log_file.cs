@@ -33,10 +33,10 @@ namespace tallelor
     {
     	try
     	{
-    		string dn = Path.GetDirectoryName(file_name);
-    		if (!string.IsNullOrEmpty(dn))
-    			if (!Directory.Exists(dn))
-    				Directory.CreateDirectory(dn);
+    		string directory_name = Path.GetDirectoryName(file_name);
+    		if (!string.IsNullOrEmpty(directory_name))
+    			if (!Directory.Exists(directory_name))
+    				Directory.CreateDirectory(directory_name);
     		// AutoFlush keeps BaseStream.Length current, which the size check after each write
     		// relies on.
     		sw = new StreamWriter(file_name, is_append, Encoding.UTF8);
